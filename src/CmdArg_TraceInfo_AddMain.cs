@@ -1,0 +1,23 @@
+using MeldeRo.Traces.Core;
+using Itminus.FSharpExtensions;
+using Microsoft.FSharp.Core;
+using StdUnit.Zero.Core;
+namespace MeldeRo.Traces.Core;
+
+public record CmdArg_TraceInfo_AddMain(string ProductLineCode, string ProductCode, BomRecipe BomRecipe) {
+    /// <summary>
+    /// Always returns Ok; a null BomRecipe throws rather than yielding an error.
+    /// </summary>
+    public FSharpResult<TraceInfo, IDomainErr> Execute() {
+        var it = this;
+        // PIN starts empty, and CreatedAt is stamped in UTC when Execute runs.
+        return new TraceInfo {
+            ProductLine = it.ProductLineCode,
+            BomRecipeId = it.BomRecipe.Id,
+            ProductCode = it.ProductCode,
+            PIN = "",
+            CreatedAt = DateTimeOffset.UtcNow,
+        }.ToOkResult<TraceInfo, IDomainErr>();
+    }
+
+}
