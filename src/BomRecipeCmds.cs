@@ -14,7 +14,7 @@ namespace MeldeRo.Traces.Core
             IStringLocalizer localizer)
         {
             // A missing description is stored as an empty string.
-            var re = BomRecipe.MakeNew(arg.BomCode, arg.ProductCode, arg.Description ?? "");
+            var re = BomRecipe.MakeNew(arg.BomCode, arg.Description ?? "");
             return new CmdSucc_BomRecipe(re).ZOk();
         }
 
@@ -32,7 +32,7 @@ namespace MeldeRo.Traces.Core
                 IDomainErr err = new DummyErr("400", localizer[RecipeLocalizationDefines.子项重复添加, arg.BomItemCode, bomRecipe.Id]);
                 return err.ZErr<BomRecipeItem>();
             }
-            return bomRecipe.AddItem(itemCode, arg.MaterialCode, arg.Quota, arg.Description ?? "", arg.GroupName)
+            return bomRecipe.AddItem(itemCode, arg.MaterialCode, arg.MaterialName, arg.MeasureUnit, arg.Quota, arg.Description ?? "", arg.GroupName)
                 .ToOkResult<BomRecipeItem, IDomainErr>();
         }
 

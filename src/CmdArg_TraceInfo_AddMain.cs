@@ -14,6 +14,7 @@ public record CmdArg_TraceInfo_AddMain(string ProductLineCode, string ProductCod
         return new TraceInfo {
             ProductLine = it.ProductLineCode,
             BomRecipeId = it.BomRecipe.Id,
+            BomRecipe = it.BomRecipe,
             ProductCode = it.ProductCode,
             PIN = "",
             CreatedAt = DateTimeOffset.UtcNow,

@@ -31,20 +31,20 @@ public record CmdArg_TraceInfo_UpdateBomItem(TraceInfo TraceInfo, TraceBomItem O
         bomitem.Consumption = input.Consumption;
         bomitem.Description = input.Description;
 
-        // Built after the assignments so NewSKU and NewConsumption carry the updated values;
+        // Built after the assignments so SKU and Consumption carry the updated values;
         // Description is not included in the event.
         var e = new TraceEvents.TraceInfoBomItemUpdated(
             TraceInfoId: info.Id,
             PIN: info.PIN,
-            BomItemId: bomitem.Id,
+            TraceBomItemId: bomitem.Id,
             BomItemCode: bomitem.BomItemCode,
-            ProductionOperation: bomitem.Operation,
-            ProductionStation: bomitem.Station,
+            OperationCode: bomitem.Operation,
+            StationCode: bomitem.Station,
             ActivityCode: bomitem.ActivityCode,
             ActivityKind: bomitem.ActivityKind,
             ActivityName: bomitem.ActivityName,
-            NewSKU: bomitem.SKU,
-            NewConsumption: bomitem.Consumption
+            SKU: bomitem.SKU,
+            Consumption: bomitem.Consumption
         );
 
         return IDomainFShaprExtensions.ZOk(

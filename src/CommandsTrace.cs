@@ -4,8 +4,6 @@ using Microsoft.Extensions.Localization;
 using Newtonsoft.Json.Linq;
 using StdUnit.Zero.Core;
 using Itminus.FSharpExtensions;
-using MeldeRo.Traces.Core.API.BomItemDefines;
-using MeldeRo.Traces.Core.API.ProcItemDefines;
 
 namespace MeldeRo.Traces.Core;
 
@@ -95,5 +93,53 @@ public record CmdArg_TraceInfo_RemoveProcItem(TraceInfo TraceInfo, TraceProcItem
         procitem.DeletedAt = DateTimeOffset.UtcNow;
 
         return result.ZOk();
+    }
+}
+
+public record CmdArg_BomRecipe_AddMain(string BomCode, string? Description){
+    public FSharpResult<CmdSucc_BomRecipe, IDomainErr> Execute(IStringLocalizer localizer) => this.AddBomRecipe(localizer);
+}
+
+public record CmdArg_TraceInfo_BindPIN(TraceInfo TraceInfo, string PIN, bool forceUpdate){
+    public FSharpResult<CmdSucc_TraceInfo, IDomainErr> Execute(IStringLocalizer localizer){
+        var traceInfo = this.TraceInfo;
+        // A bound PIN is only replaced when forced; otherwise nothing changes.
+        if(!string.IsNullOrEmpty(traceInfo.PIN) && !forceUpdate){
+            var errMsg = localizer[TraceInfoLocalizationDefines.追溯信息_已经绑定过PIN, traceInfo.PIN, this.PIN].Value;
+            return (new DummyErr("400", errMsg) as IDomainErr).ZErr<CmdSucc_TraceInfo>();
+        }
+        traceInfo.PIN = this.PIN;
+        return new CmdSucc_TraceInfo(traceInfo, new TraceEvents.TraceInfoPinBound(traceInfo.Id, traceInfo.PIN)).ZOk();
+    }
+}
+
+public record CmdArg_TraceInfo_ForceOkNg(TraceInfo TraceInfo, bool IsNg, string NgReason){
+    public FSharpResult<CmdSucc_TraceInfo, IDomainErr> Execute(){
+        var traceInfo = this.TraceInfo;
+        traceInfo.IsNg = this.IsNg;
+        traceInfo.NgReason = this.NgReason;
+        return new CmdSucc_TraceInfo(traceInfo, new TraceEvents.TraceInfoIsNgStateChanged(traceInfo.Id, traceInfo.PIN, traceInfo.IsNg)).ZOk();
+    }
+}
+
+public record CmdArg_TraceInfo_ForceDestroyed(TraceInfo TraceInfo, bool Destroyed){
+    public FSharpResult<CmdSucc_TraceInfo, IDomainErr> Execute(){
+        var traceInfo = this.TraceInfo;
+        traceInfo.IsDestroyed = this.Destroyed;
+        return new CmdSucc_TraceInfo(traceInfo, new TraceEvents.TraceInfoIsDestroyedStatusChanged(traceInfo.Id, traceInfo.PIN, traceInfo.IsDestroyed)).ZOk();
+    }
+}
+
+public record CmdArg_TraceInfo_UpdateProcItem(TraceInfo TraceInfo, TraceProcItem ProcItem, JToken Value){
+    public FSharpResult<CmdSucc_TraceProcItem, IDomainErr> Execute(IStringLocalizer localizer){
+        var (traceInfo, procitem, value) = this;
+        procitem.Value = value;
+        // Null activity fields become empty strings, as in the remove command.
+        var eve = new TraceEvents.TraceInfoProcItemUpdated(
+            traceInfo.Id, traceInfo.PIN,
+            procitem.Id, procitem.Operation, procitem.Station, procitem.ActivityCode??string.Empty, procitem.ActivityKind??string.Empty, procitem.ActivityName??string.Empty,
+            procitem.Key, procitem.Value
+        );
+        return new CmdSucc_TraceProcItem(procitem, eve).ZOk();
     }
 }

@@ -1,5 +1,7 @@
 namespace MeldeRo.Traces.Core;
 
+public interface IErr_TraceInfo : StdUnit.Zero.Core.IDomainErr { }
+
 public interface IErr_追溯信息_更新BOM子项 : IErr_TraceInfo
 {
     record struct TraceInfoNotFound(string Condition) : IErr_追溯信息_更新BOM子项

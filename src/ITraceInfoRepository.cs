@@ -4,6 +4,8 @@ using System;
 using System.Collections.Generic;
 using StdUnit.Zero.Core;
 
+public record QryTraceInfoList(int Page, int Size);
+
 public interface ITraceInfoRepository: IRepository<Guid, TraceInfo>
 {
     /// <summary>

@@ -1,8 +1,5 @@
 using Microsoft.Extensions.Localization;
-using MeldeRo.Core.Services;
 using Microsoft.FSharp.Core;
-using MeldeRo.Core.Events.Traces;
-using MeldeRo.Core.Entities;
 using Itminus.FSharpExtensions;
 
 namespace MeldeRo.Traces.Core;

@@ -4,6 +4,11 @@ using Newtonsoft.Json.Linq;
 namespace MeldeRo.Traces.Core;
 
 /// <summary>
+/// Marker of the Trace BC's domain events.
+/// </summary>
+public interface ITraceInfoEvent { }
+
+/// <summary>
 /// Domain event records for Trace BC.
 /// All pure BC events are prefixed with "TraceInfo" (ITraceInfoEvent).
 /// </summary>

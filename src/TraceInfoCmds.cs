@@ -5,6 +5,7 @@ namespace MeldeRo.Traces.Core;
 
 public record CmdSucc_TraceBomItem(TraceBomItem TraceBomItem, ITraceInfoEvent Event);
 public record CmdSucc_TraceProcItem(TraceProcItem TraceProcItem, ITraceInfoEvent Event);
+public record CmdSucc_TraceInfo(TraceInfo TraceInfo, ITraceInfoEvent Event);
 
 public static class TraceInfoCmds
 {
