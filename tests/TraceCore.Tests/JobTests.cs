@@ -43,6 +43,19 @@ public class JobTests : TraceCore
     }
 
     [Fact]
+    public async Task EditRecipeItem()
+    {
+        var trace = await NewTrace();
+        Ok(await TraceBiz.AddBomItemAsync(Consume("SCREW", 2)));
+        var screw = trace.BomRecipe!.Items.Single(i => i.BomItemCode == "SCREW");
+
+        Assert.True(screw.Edit(3, null).IsOk);
+
+        Ok(await TraceBiz.AddBomItemAsync(Consume("SCREW", 1)));
+        Assert.Equal((3m, ""), (screw.Quota, screw.Description));
+    }
+
+    [Fact]
     public async Task CreateTrace()
     {
         var recipe = await NewRecipe();
