@@ -40,7 +40,7 @@ public record CmdArg_TraceInfo_AddProcItem(TraceInfo TraceInfo, string Operation
         var existing = traceInfo.ProcItems.Where(i=> i.IsDeleted == false && i.Operation == arg.Operation && i.ActivityCode == arg.ActivityCode && i.Key == key).ToList();
         if (existing.Count > 0){
             if(!arg.DeleteExisting){                
-                var errMsg = localizer[TraceInfoLocalizationDefines.过程信息项_重复添加过程信息, station, arg.Station, key].Value;
+                var errMsg = localizer[TraceInfoLocalizationDefines.过程信息项_重复添加过程信息, existing[0].Station, station, key].Value;
                 return (new DummyErr("400", errMsg) as IDomainErr).ZErr<TraceProcItem>();
             }
             else {
