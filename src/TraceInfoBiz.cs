@@ -118,7 +118,7 @@ namespace MeldeRo.Traces.Core
               _repo.FindWithPINAsync(input.PIN)
                  .MapNullableToResult<TraceInfo, IDomainErr>(() => TraceInfoCmds.CreateTraceInfoNotFound(_localizer, "PIN=" + input.PIN))
                  .SelectMany(
-                 pi => Internal_TraceInfoExtensions_GetProcItem.GetBomRecipeItem(pi, input.BomItemCode).MapNullableToResult<BomRecipeItem, IDomainErr>(() =>
+                 pi => TraceInfoExtensions.GetBomRecipeItem(pi, input.BomItemCode).MapNullableToResult<BomRecipeItem, IDomainErr>(() =>
                         {
                             var dummyErr = new DummyErr("404", _localizer[RecipeLocalizationDefines.指定的BOM子项不存在, $"BomItemCode={input.BomItemCode}"]);
                             return dummyErr;
@@ -145,7 +145,7 @@ namespace MeldeRo.Traces.Core
              _repo.FindAsync(input.TraceInfoId)
                 .MapNullableToResult<TraceInfo, IDomainErr>(() => TraceInfoCmds.CreateTraceInfoNotFound(_localizer, $"id={input.TraceInfoId}"))
                 .SelectMany(
-                    pi => Internal_TraceInfoExtensions_GetProcItem.GetBomRecipeItem(pi, input.BomItemCode).MapNullableToResult<BomRecipeItem, IDomainErr>(() =>
+                    pi => TraceInfoExtensions.GetBomRecipeItem(pi, input.BomItemCode).MapNullableToResult<BomRecipeItem, IDomainErr>(() =>
                             {
                                var dummyErr = new DummyErr("404", _localizer[RecipeLocalizationDefines.指定的BOM子项不存在, $"BomItemCode={input.BomItemCode}"]);
                                return dummyErr;
@@ -257,7 +257,7 @@ namespace MeldeRo.Traces.Core
             {
                 // GetBomItems may return null or several matches; only the first item for this
                 // operation and BOM item code is updated.
-                var bomItem = Internal_TraceInfoExtensions_GetProcItem.GetBomItems(tr, operation, bomItemCode)?.FirstOrDefault();
+                var bomItem = TraceInfoExtensions.GetBomItems(tr, operation, bomItemCode)?.FirstOrDefault();
                 return bomItem.MapNullableToResult<TraceBomItem, IDomainErr>(() =>
                     new DummyErr("404", _localizer[TraceInfoLocalizationDefines.物料装配项_不存在, "Operation=" + operation + "&BomItemCode=" + bomItemCode]));
             }

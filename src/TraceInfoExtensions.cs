@@ -3,7 +3,7 @@ using System.Linq;
 
 namespace MeldeRo.Traces.Core;
 
-internal static class Internal_TraceInfoExtensions_GetProcItem
+internal static class TraceInfoExtensions
 {
     /// <summary>
     /// Null when the recipe or its items are absent, or no undeleted entry matches; with duplicate
