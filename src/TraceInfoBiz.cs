@@ -123,7 +123,7 @@ namespace MeldeRo.Traces.Core
                             var dummyErr = new DummyErr("404", _localizer[RecipeLocalizationDefines.指定的BOM子项不存在, $"BomItemCode={input.BomItemCode}"]);
                             return dummyErr;
                         }).ToTask(), (pi, bomRecipeItem) => (pi, bomRecipeItem))
-                 .Select(i => (i, consuption: input.Consumption == decimal.Zero ? i.bomRecipeItem.Quota : input.Consumption))
+                 .Select(i => (i, consumption: input.Consumption == decimal.Zero ? i.bomRecipeItem.Quota : input.Consumption))
                  .Select(i => new CmdArg_TraceInfo_AddBomItem_WithValidation(
                         i.i.pi,
                         input.OperationCode,
@@ -134,7 +134,7 @@ namespace MeldeRo.Traces.Core
                         i.i.bomRecipeItem,
                         input.TraceType,
                         input.SKU,
-                        i.consuption,
+                        i.consumption,
                         input.UploadCode
                     ))
                  ;
@@ -150,7 +150,7 @@ namespace MeldeRo.Traces.Core
                                var dummyErr = new DummyErr("404", _localizer[RecipeLocalizationDefines.指定的BOM子项不存在, $"BomItemCode={input.BomItemCode}"]);
                                return dummyErr;
                             }).ToTask(), (pi, bomRecipeItem) => (pi, bomRecipeItem))
-                .Select(i => (i, consuption: input.Consumption == decimal.Zero ? i.bomRecipeItem.Quota : input.Consumption))
+                .Select(i => (i, consumption: input.Consumption == decimal.Zero ? i.bomRecipeItem.Quota : input.Consumption))
                 .Select(i => new CmdArg_TraceInfo_AddBomItem_WithValidation(
                        i.i.pi,
                        input.OperationCode,
@@ -161,7 +161,7 @@ namespace MeldeRo.Traces.Core
                        i.i.bomRecipeItem,
                        input.TraceType,
                        input.SKU,
-                       i.consuption,
+                       i.consumption,
                        input.UploadCode
                    ))
                 ;
@@ -395,13 +395,13 @@ namespace MeldeRo.Traces.Core
         /// <summary>
         /// Missing trace id gives not-found; IsNg and NgReason pass through unchecked.
         /// </summary>
-        private Task<FSharpResult<CmdArg_TraceInfo_ForceOkNg, IDomainErr>> MapInputToCmdArgAsyc(Input_TraceInfo_ForceOkNg input) =>
+        private Task<FSharpResult<CmdArg_TraceInfo_ForceOkNg, IDomainErr>> MapInputToCmdArgAsync(Input_TraceInfo_ForceOkNg input) =>
             _repo.FindAsync(input.TraceInfoId).MapNullableToResult<TraceInfo, IDomainErr>(() => TraceInfoCmds.CreateTraceInfoNotFound(_localizer, $"TraceId={input.TraceInfoId}"))
                 .Select(pi => new CmdArg_TraceInfo_ForceOkNg(pi, input.IsNg, input.NgReason))
                 ;
 
         public Task<FSharpResult<TraceInfo, IDomainErr>> ForceOkNgAsync(Input_TraceInfo_ForceOkNg input) =>
-              MapInputToCmdArgAsyc(input).SelectMany(cmdArg => this.ForceOkNgAsync(cmdArg), (cmdArg, x) => x);
+              MapInputToCmdArgAsync(input).SelectMany(cmdArg => this.ForceOkNgAsync(cmdArg), (cmdArg, x) => x);
 
         public async Task<FSharpResult<TraceInfo, IDomainErr>> ForceDestroyedAsync(CmdArg_TraceInfo_ForceDestroyed cmdArg) =>
             await cmdArg.Execute().ToTask()
@@ -411,14 +411,14 @@ namespace MeldeRo.Traces.Core
         /// <summary>
         /// Missing trace id gives not-found; the Destroyed flag may be set or cleared.
         /// </summary>
-        private Task<FSharpResult<CmdArg_TraceInfo_ForceDestroyed, IDomainErr>> MapInputToCmdArgAsyc(Input_TraceInfo_ForceDestroyed input) =>
+        private Task<FSharpResult<CmdArg_TraceInfo_ForceDestroyed, IDomainErr>> MapInputToCmdArgAsync(Input_TraceInfo_ForceDestroyed input) =>
            _repo.FindAsync(input.TraceInfoId)
               .MapNullableToResult<TraceInfo, IDomainErr>(() => TraceInfoCmds.CreateTraceInfoNotFound(_localizer, $"TraceId={input.TraceInfoId}"))
               .Select(pi => new CmdArg_TraceInfo_ForceDestroyed(pi, input.Destroyed))
               ;
 
         public Task<FSharpResult<TraceInfo, IDomainErr>> ForceDestroyedAsync(Input_TraceInfo_ForceDestroyed input)
-            => MapInputToCmdArgAsyc(input).SelectMany(cmdArg => this.ForceDestroyedAsync(cmdArg), (cmdArg, x) => x);
+            => MapInputToCmdArgAsync(input).SelectMany(cmdArg => this.ForceDestroyedAsync(cmdArg), (cmdArg, x) => x);
 
 
     }
