@@ -3,9 +3,7 @@ namespace MeldeRo.Traces.Core;
 using global::StdUnit.Zero.Core;
 using Microsoft.FSharp.Core;
 using Microsoft.Extensions.Localization;
-using System.Diagnostics.Metrics;
 using Microsoft.Extensions.DependencyInjection;
-using Strinling = System.String;
 using Microsoft.Extensions.Options;
 
 public record CmdArg_BomRecipe_RemoveItem(BomRecipe Recipe, BomRecipeItem BomRecipeItem)

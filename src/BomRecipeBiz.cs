@@ -33,10 +33,10 @@ public class BomRecipeBiz : IBomRecipeBiz
         var existsVal = await _bomRepo.FindByCodeAsync(input.BomCode);
         // A recipe with this code already exists, so it is rejected with 400 before any command is
         // built.
-        if (existsVal != null!)
+        if (existsVal != null)
         {
             return new DummyErr("400", 
-                                (string)_localizer[RecipeLocalizationDefines.BOM编码重复, input.BomCode]).ZErr<CmdArg_BomRecipe_AddMain>();
+                                _localizer[RecipeLocalizationDefines.BOM编码重复, input.BomCode]).ZErr<CmdArg_BomRecipe_AddMain>();
         }
 
         return new CmdArg_BomRecipe_AddMain(input.BomCode, input.Description).ZOk<CmdArg_BomRecipe_AddMain>();
@@ -66,7 +66,7 @@ public class BomRecipeBiz : IBomRecipeBiz
         var bomMain = await _bomRepo.FindAsync(input.BomRecipeId);
         if (bomMain == null)
         {
-            var err = (string)_localizer[RecipeLocalizationDefines.指定ID的BOM不存在, input.BomRecipeId];
+            var err = _localizer[RecipeLocalizationDefines.指定ID的BOM不存在, input.BomRecipeId];
             return new DummyErr("404", err).ZErr<CmdArg_BomRecipe_AddItem>();
         }
         // Missing material code, name or unit becomes an empty string. Description and GroupName
@@ -105,7 +105,7 @@ public class BomRecipeBiz : IBomRecipeBiz
         var bomMain = await _bomRepo.FindAsync(input.BomRecipeId);
         if (bomMain == null)
         {
-            var err = (string)_localizer[RecipeLocalizationDefines.指定ID的BOM不存在, input.BomRecipeId];
+            var err = _localizer[RecipeLocalizationDefines.指定ID的BOM不存在, input.BomRecipeId];
             return new DummyErr("404", err).ZErr<CmdArg_BomRecipe_RemoveItem>();
         }
 
@@ -116,7 +116,7 @@ public class BomRecipeBiz : IBomRecipeBiz
         {
             // Both the recipe id and the item code go into the single format argument of the
             // message.
-            var err = (string)_localizer[RecipeLocalizationDefines.指定的BOM子项不存在, $"BomId={input.BomRecipeId},ItemCode={input.BomRecipeItemCode}"];
+            var err = _localizer[RecipeLocalizationDefines.指定的BOM子项不存在, $"BomId={input.BomRecipeId},ItemCode={input.BomRecipeItemCode}"];
             return new DummyErr("404", err).ZErr<CmdArg_BomRecipe_RemoveItem>();
         }
         return new CmdArg_BomRecipe_RemoveItem(bomMain, bomItem).ZOk<CmdArg_BomRecipe_RemoveItem>();

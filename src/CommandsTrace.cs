@@ -41,7 +41,7 @@ public record CmdArg_TraceInfo_AddProcItem(TraceInfo TraceInfo, string Operation
         if (existing.Count > 0){
             if(!arg.DeleteExisting){                
                 var errMsg = localizer[TraceInfoLocalizationDefines.过程信息项_重复添加过程信息, existing[0].Station, station, key].Value;
-                return (new DummyErr("400", errMsg) as IDomainErr).ZErr<TraceProcItem>();
+                return new DummyErr("400", errMsg).ZErr<TraceProcItem>();
             }
             else {
                 // Every live duplicate is soft-deleted before the new item is added, leaving one
@@ -106,7 +106,7 @@ public record CmdArg_TraceInfo_BindPIN(TraceInfo TraceInfo, string PIN, bool for
         // A bound PIN is only replaced when forced; otherwise nothing changes.
         if(!string.IsNullOrEmpty(traceInfo.PIN) && !forceUpdate){
             var errMsg = localizer[TraceInfoLocalizationDefines.追溯信息_已经绑定过PIN, traceInfo.PIN, this.PIN].Value;
-            return (new DummyErr("400", errMsg) as IDomainErr).ZErr<CmdSucc_TraceInfo>();
+            return new DummyErr("400", errMsg).ZErr<CmdSucc_TraceInfo>();
         }
         traceInfo.PIN = this.PIN;
         return new CmdSucc_TraceInfo(traceInfo, new TraceEvents.TraceInfoPinBound(traceInfo.Id, traceInfo.PIN)).ZOk();
