@@ -152,12 +152,12 @@ public static class ServiceCollectionExtensions
         this IServiceCollection services,
         Action<TraceOptionsBuilder>? build = null)
     {
-        var _builder = new TraceOptionsBuilder(services);
+        var builder = new TraceOptionsBuilder(services);
 
         // The callback runs before Build, so anything it registers is in place first.
-        build?.Invoke(_builder);
+        build?.Invoke(builder);
 
-        _builder.Build();
+        builder.Build();
 
         return services;
     }

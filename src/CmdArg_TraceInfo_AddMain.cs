@@ -9,13 +9,12 @@ public record CmdArg_TraceInfo_AddMain(string ProductLineCode, string ProductCod
     /// Always returns Ok; a null BomRecipe throws rather than yielding an error.
     /// </summary>
     public FSharpResult<TraceInfo, IDomainErr> Execute() {
-        var it = this;
         // PIN starts empty, and CreatedAt is stamped in UTC when Execute runs.
         return new TraceInfo {
-            ProductLine = it.ProductLineCode,
-            BomRecipeId = it.BomRecipe.Id,
-            BomRecipe = it.BomRecipe,
-            ProductCode = it.ProductCode,
+            ProductLine = this.ProductLineCode,
+            BomRecipeId = this.BomRecipe.Id,
+            BomRecipe = this.BomRecipe,
+            ProductCode = this.ProductCode,
             PIN = "",
             CreatedAt = DateTimeOffset.UtcNow,
         }.ToOkResult<TraceInfo, IDomainErr>();

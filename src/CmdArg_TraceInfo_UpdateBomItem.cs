@@ -10,10 +10,8 @@ namespace MeldeRo.Traces.Core;
 public record CmdArg_TraceInfo_UpdateBomItem(TraceInfo TraceInfo, TraceBomItem OldBomItem, string SKU, decimal Consumption, string? Description) {
 
     public FSharpResult<CmdSucc_TraceBomItem, IDomainErr> Execute(IStringLocalizer localizer) {
-        var input = this;
-
-        var info = input.TraceInfo;
-        var bomitem = input.OldBomItem;
+        var info = this.TraceInfo;
+        var bomitem = this.OldBomItem;
 
         // Deleted items are rejected before any field is touched, so a failed call leaves the item
         // unchanged.
@@ -27,9 +25,9 @@ public record CmdArg_TraceInfo_UpdateBomItem(TraceInfo TraceInfo, TraceBomItem O
 
         // The item is mutated in place before any event exists, so the caller's TraceBomItem
         // instance changes even if the event or result is discarded.
-        bomitem.SKU = input.SKU;
-        bomitem.Consumption = input.Consumption;
-        bomitem.Description = input.Description;
+        bomitem.SKU = this.SKU;
+        bomitem.Consumption = this.Consumption;
+        bomitem.Description = this.Description;
 
         // Built after the assignments so SKU and Consumption carry the updated values;
         // Description is not included in the event.

@@ -30,16 +30,15 @@ public record CmdArg_TraceInfo_RemoveBomItem(TraceInfo TraceInfo, TraceBomItem P
 
 public record CmdArg_TraceInfo_AddProcItem(TraceInfo TraceInfo, string Operation, string Station, string ActivityCode, string ActivityKind, string ActivityName, string Key, JToken Value, string UploadCode, bool DeleteExisting){
     public FSharpResult<TraceProcItem, IDomainErr> Execute(IStringLocalizer localizer){
-        var arg = this;
-        var traceInfo = arg.TraceInfo;
-        var station = arg.Station;
-        var key = arg.Key;
+        var traceInfo = this.TraceInfo;
+        var station = this.Station;
+        var key = this.Key;
 
         // Duplicates are matched on Operation, ActivityCode and Key among live items only, so the
         // same key at another station still counts as a duplicate.
-        var existing = traceInfo.ProcItems.Where(i=> i.IsDeleted == false && i.Operation == arg.Operation && i.ActivityCode == arg.ActivityCode && i.Key == key).ToList();
+        var existing = traceInfo.ProcItems.Where(i=> i.IsDeleted == false && i.Operation == this.Operation && i.ActivityCode == this.ActivityCode && i.Key == key).ToList();
         if (existing.Count > 0){
-            if(!arg.DeleteExisting){                
+            if(!this.DeleteExisting){                
                 var errMsg = localizer[TraceInfoLocalizationDefines.过程信息项_重复添加过程信息, existing[0].Station, station, key].Value;
                 return new DummyErr("400", errMsg).ZErr<TraceProcItem>();
             }
@@ -57,14 +56,14 @@ public record CmdArg_TraceInfo_AddProcItem(TraceInfo TraceInfo, string Operation
         var newItem = new TraceProcItem {
             TraceInfo = traceInfo,
             TraceInfoId = traceInfo.Id,
-            Operation = arg.Operation,
-            Station = arg.Station,
-            ActivityCode = arg.ActivityCode,
-            ActivityKind = arg.ActivityKind,
-            ActivityName = arg.ActivityName,
-            Key = arg.Key,
-            Value = arg.Value,
-            UploadCode = arg.UploadCode,
+            Operation = this.Operation,
+            Station = this.Station,
+            ActivityCode = this.ActivityCode,
+            ActivityKind = this.ActivityKind,
+            ActivityName = this.ActivityName,
+            Key = this.Key,
+            Value = this.Value,
+            UploadCode = this.UploadCode,
             CreatedAt = DateTimeOffset.UtcNow,
         };
         traceInfo.ProcItems.Add(newItem);

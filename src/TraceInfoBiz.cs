@@ -119,10 +119,7 @@ namespace MeldeRo.Traces.Core
                  .MapNullableToResult<TraceInfo, IDomainErr>(() => TraceInfoCmds.CreateTraceInfoNotFound(_localizer, "PIN=" + input.PIN))
                  .SelectMany(
                  pi => TraceInfoExtensions.GetBomRecipeItem(pi, input.BomItemCode).MapNullableToResult<BomRecipeItem, IDomainErr>(() =>
-                        {
-                            var dummyErr = new DummyErr("404", _localizer[RecipeLocalizationDefines.指定的BOM子项不存在, $"BomItemCode={input.BomItemCode}"]);
-                            return dummyErr;
-                        }).ToTask(), (pi, bomRecipeItem) => (pi, bomRecipeItem))
+                        new DummyErr("404", _localizer[RecipeLocalizationDefines.指定的BOM子项不存在, $"BomItemCode={input.BomItemCode}"])).ToTask(), (pi, bomRecipeItem) => (pi, bomRecipeItem))
                  .Select(i => (i, consumption: input.Consumption == decimal.Zero ? i.bomRecipeItem.Quota : input.Consumption))
                  .Select(i => new CmdArg_TraceInfo_AddBomItem_WithValidation(
                         i.i.pi,
@@ -146,10 +143,7 @@ namespace MeldeRo.Traces.Core
                 .MapNullableToResult<TraceInfo, IDomainErr>(() => TraceInfoCmds.CreateTraceInfoNotFound(_localizer, $"id={input.TraceInfoId}"))
                 .SelectMany(
                     pi => TraceInfoExtensions.GetBomRecipeItem(pi, input.BomItemCode).MapNullableToResult<BomRecipeItem, IDomainErr>(() =>
-                            {
-                               var dummyErr = new DummyErr("404", _localizer[RecipeLocalizationDefines.指定的BOM子项不存在, $"BomItemCode={input.BomItemCode}"]);
-                               return dummyErr;
-                            }).ToTask(), (pi, bomRecipeItem) => (pi, bomRecipeItem))
+                        new DummyErr("404", _localizer[RecipeLocalizationDefines.指定的BOM子项不存在, $"BomItemCode={input.BomItemCode}"])).ToTask(), (pi, bomRecipeItem) => (pi, bomRecipeItem))
                 .Select(i => (i, consumption: input.Consumption == decimal.Zero ? i.bomRecipeItem.Quota : input.Consumption))
                 .Select(i => new CmdArg_TraceInfo_AddBomItem_WithValidation(
                        i.i.pi,
@@ -265,8 +259,7 @@ namespace MeldeRo.Traces.Core
             return await _repo.FindWithPINAsync(input.PIN)
                        .MapNullableToResult<TraceInfo, IDomainErr>(() => TraceInfoCmds.CreateTraceInfoNotFound(_localizer, "PIN=" + input.PIN))
                        .SelectMany(tr => FindOldBomItem(tr, input.OperationCode, input.BomItemCode).ToTask(), (tr, oldBomItem) => (tr, oldBomItem))
-                       .Select(i => (i, cmd: new CmdArg_TraceInfo_UpdateBomItem(i.tr, i.oldBomItem, input.SKU, input.Consumption, input.Description)))
-                       .Select(i => i.cmd)
+                       .Select(i => new CmdArg_TraceInfo_UpdateBomItem(i.tr, i.oldBomItem, input.SKU, input.Consumption, input.Description))
                        ;
         }
         public async Task<FSharpResult<TraceInfo, IDomainErr>> UpdateBomItemAsync(Input_TraceInfo_UpdateBomItem_UsingPIN input) => await MapInputToCmdArgAsync(input)
