@@ -7,7 +7,7 @@ using Itminus.FSharpExtensions;
 using MeldeRo.Traces.Core;
 using System.Linq;
 
-// 8.3 过站活动 - 添加 BOM 组装项
+// 过站活动 - 添加 BOM 组装项
 public record CmdArg_TraceInfo_AddBomItem_WithValidation(
     TraceInfo TraceInfo, 
     string OperationCode,

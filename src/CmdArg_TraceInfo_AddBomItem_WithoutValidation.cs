@@ -6,7 +6,7 @@ using StdUnit.Zero.Core;
 using Itminus.FSharpExtensions;
 using MeldeRo.Traces.Core;
 
-// 8.3 过站活动 - 添加 BOM 组装项 (无验证)
+// 过站活动 - 添加 BOM 组装项 (无验证)
 public record CmdArg_TraceInfo_AddBomItem_WithoutValidation(
     TraceInfo TraceInfo, 
     string OperationCode,
